@@ -28,6 +28,15 @@ namespace JoinTwoFile
 			InitializeComponent();
 		}
 
+		void EncodeFromConsole()
+		{
+			glbEncoder.OnStateChange += Encoder_OnStateChange;
+			if(sEncodeFile(movie_source1, movie_source2, movie_dest))
+				while(!glbboolStartNext)
+					Application.DoEvents();
+			Application.Exit();
+		}
+
 		// The two files are encoded one after the other into the destination,
 		// using the profile loaded from file.
 		bool sEncodeFile(string source1, string source2, string destination)
@@ -269,6 +278,7 @@ namespace JoinTwoFile
 				sRemoveSrcGrpColl();
 				glbboolStartNext = true;
 			}
+			Console.WriteLine(stateString);
 		}
 		void sRemoveSrcGrpColl()
 		{
