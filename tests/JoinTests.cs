@@ -36,7 +36,8 @@ namespace JoinTwoFile.Tests
 			if (!ended)
 				process.Kill();
 			stdout = process.StandardOutput.ReadToEnd();
-			stderr = process.StandardError.ReadToEnd();
+			// Mono's X11 driver sometimes prints this line while it starts; it is not the program's.
+			stderr = process.StandardError.ReadToEnd().Replace("Could not set X locale modifiers\n", "");
 			Assert.True(ended, "the program did not end");
 		}
 
